@@ -1,11 +1,9 @@
 using System;
 using System.Web;
-using PELLAFEN.DB;
 using System.Reflection;
 using System.IO;
 using System.Web.SessionState;
 using PELLAFEN.XJSON;
-using PELLAFEN.XProvider;
 
 namespace PELLAFEN.XHandler.Core
 {
