@@ -117,21 +117,22 @@ namespace PELLAFEN.XHandler.Core
 
 		private object[] CurrentMappedType(bool isroot, string rootpath, string path, MappingNode node)
 		{
-			int pathsuffixindex = path.LastIndexOf(AppUtility.GetConfValue(Properties.Resources.ConfSectionName, Properties.Resources.ConfKey_PathSuffix));
+			int pathsuffixindex = path.LastIndexOf(AppUtility.GetConfValue(Properties.Resources.ConfSectionName, Properties.Resources.ConfKey_PathSuffix), StringComparison.OrdinalIgnoreCase);
 			// "a/b.aspx" with suffix ".aspx" becomes "a.b", and with assembly X and handler suffix
 			// H the type is "X.a.bH".
 			path = path.Substring(0, pathsuffixindex).Replace("/", ".");
 			string typename = node.Assembly.GetName().Name + "." + path + node.HandlerSuffix;
-			if (typemapping.ContainsKey(typename))
+			if (typemapping.ContainsKey(typename) && (isroot || typemapping[typename] != null))
 			{
 				return new object[] { node, typemapping[typename] };
 			}
 			Type t = null;
 			try
 			{
-				t = node.Assembly.GetType(typename, false, true);
-				// Misses are cached as null too, so a failed lookup is not repeated.
-				typemapping.Add(typename, t);
+				t = typemapping.ContainsKey(typename) ? null : node.Assembly.GetType(typename, false, true);
+				// Misses are cached as null too, so a failed lookup is not repeated, but a cached miss
+				// under a sub-mapping still goes on to the root retry below.
+				typemapping[typename] = t;
 			}
 			catch
 			{
