@@ -12,8 +12,9 @@ public class HandlerDoTests
 		var client = Client.LoggedIn("");
 		Assert.Equal("OK", client.Send("/pub/Login.do", "keys="));
 		Assert.Equal("OK", client.Send("/Login.do"));
-		// "admin" is not mapped: the root mapping gets admin/Fetch, i.e. Example.Admin.FetchHandler.
-		Assert.Equal("OK", client.Send("/admin/Fetch.do?path=pub/Login.do"));
+		// "admin" is not mapped: the root mapping gets admin/Fetch, i.e. Example.Admin.FetchHandler, which
+		// needs login.
+		Assert.StartsWith("<script>", new Client().Send("/admin/Fetch.do"));
 		// Example.HelloHandler is missing under "pub", so the root mapping finds Example.Pub.HelloHandler,
 		// also once the miss is cached.
 		Assert.Equal("Hello", client.Send("/pub/Hello.do"));
@@ -29,7 +30,7 @@ public class HandlerDoTests
 	public void AsksForLoginFirst()
 	{
 		var client = new Client();
-		Assert.Equal("<script>" + Notice + "</script>", client.Send("/pub/Hello.do", null, r => r.Accept = "text/html"));
+		Assert.Equal("<script>" + Notice + "</script>", client.Send("/pub/Hello.do"));
 		Assert.Equal(Notice, client.Send("/pub/Hello.do", null, r => r.Accept = "text/javascript"));
 		Assert.Equal("", client.Send("/pub/Hello.do", null, r => r.Headers["X-Requested-With"] = "XMLHttpRequest"));
 		Assert.Equal("{\"error\":{\"loginPage\":\"/pub/Login.do\",\"errorType\":1,\"message\":\"Please log in first.\"}}",

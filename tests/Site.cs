@@ -34,6 +34,13 @@ public sealed class SiteFixture : IDisposable
 		return File.Exists(Path.Combine(dir, "example", "run.sh")) ? dir : FindRoot(Path.GetDirectoryName(dir.TrimEnd('/')));
 	}
 
+	public static string ReadLog()
+	{
+		using (var stream = new FileStream(Path.Combine(Root, "example", "site.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+		using (var reader = new StreamReader(stream))
+			return reader.ReadToEnd();
+	}
+
 	public void Dispose()
 	{
 		// run.sh stops both servers when it gets TERM.
@@ -46,11 +53,11 @@ public sealed class SiteFixture : IDisposable
 public class SiteCollection : ICollectionFixture<SiteFixture> { }
 
 /// <summary>
-/// A visitor with its own cookies; Send keeps the last answer's status, headers and body.
+/// A browser-like visitor with its own cookies; Send keeps the last answer's status, headers and body.
 /// </summary>
 public sealed class Client
 {
-	readonly CookieContainer cookies = new CookieContainer();
+	public readonly CookieContainer Cookies = new CookieContainer();
 	public HttpStatusCode Status;
 	public string Reason;
 	public WebHeaderCollection Headers;
@@ -59,8 +66,9 @@ public sealed class Client
 	public string Send(string path, string form = null, Action<HttpWebRequest> setup = null)
 	{
 		var request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + SiteFixture.Port + path);
-		request.CookieContainer = cookies;
+		request.CookieContainer = Cookies;
 		request.AllowAutoRedirect = false;
+		request.Accept = "text/html";
 		if (setup != null) setup(request);
 		if (form != null)
 		{

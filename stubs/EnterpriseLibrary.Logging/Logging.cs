@@ -16,7 +16,7 @@ namespace Microsoft.Practices.EnterpriseLibrary.Logging
 	{
 		public static void Write(LogEntry entry)
 		{
-			Trace.WriteLine(string.Format("{0} {1}{2}", entry.Severity, entry.Title, entry.Message));
+			Trace.WriteLine(string.Format("{0} {1} {2}", entry.Severity, entry.Title, entry.Message));
 		}
 	}
 }
