@@ -1,14 +1,11 @@
 using System;
 using System.Web;
-using System.Reflection;
-using System.IO;
 using System.Web.SessionState;
-using PELLAFEN.XJSON;
 
 namespace PELLAFEN.XHandler.Core
 {
     /// <summary>
-    /// Summary description for HandlerDO
+    /// Routes requests with the configured path suffix to their mapped handler types.
     /// </summary>
     public sealed class HandlerDo : IHttpHandler, IRequiresSessionState
     {
@@ -32,7 +29,7 @@ namespace PELLAFEN.XHandler.Core
             // The suffix check ignores case because both the request path and the configured
             // suffix are lower-cased. A path without the suffix answers 404 before any mapping
             // lookup.
-            if (!context.Request.Path.ToLower().EndsWith(AppUtility.GetConfValue(PELLAFEN.XHandler.Core.Properties.Resources.ConfSectionName, PELLAFEN.XHandler.Core.Properties.Resources.ConfKey_PathSuffix).ToLower()))
+            if (!context.Request.Path.ToLower().EndsWith(AppUtility.GetConfValue(Properties.Resources.ConfSectionName, Properties.Resources.ConfKey_PathSuffix).ToLower()))
             {
                 AppUtility.Notify404();
                 return;
@@ -53,8 +50,8 @@ namespace PELLAFEN.XHandler.Core
                     // key.
                     return 
                         Context.Session[
-                        AppUtility.GetConfValue(PELLAFEN.XHandler.Core.Properties.Resources.ConfSectionName, PELLAFEN.XHandler.Core.Properties.Resources.ConfKey_IsLoginedSessionName)
-                        ?? PELLAFEN.XHandler.Core.Properties.Resources.IsLoginedSessionName
+                        AppUtility.GetConfValue(Properties.Resources.ConfSectionName, Properties.Resources.ConfKey_IsLoginedSessionName)
+                        ?? Properties.Resources.IsLoginedSessionName
                         ] != null;
                 }
                 catch

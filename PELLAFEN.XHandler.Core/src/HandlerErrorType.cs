@@ -1,7 +1,3 @@
-using System;
-using PELLAFEN.XJSON;
-using System.Web;
-
 namespace PELLAFEN.XHandler.Core
 {
     /// <summary>
