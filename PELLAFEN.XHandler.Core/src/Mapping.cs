@@ -14,7 +14,7 @@ namespace PELLAFEN.XHandler.Core
 	{
 		public static Mapping Current
 		{
-			get { return pm; }
+			get { return current; }
 		}
 
 		Dictionary<string, MappingNode> pathmapping = null;
@@ -41,25 +41,25 @@ namespace PELLAFEN.XHandler.Core
 		{
 			pathmapping = new Dictionary<string, MappingNode>();
 			string pathconfig = AppUtility.GetConfValue(Properties.Resources.ConfSectionName, Properties.Resources.ConfKey_PathMapping);
-			// Entries are '|'-separated, each as "key,assembly[,suffix[,logex]]". Entries with
+			// Entries are '|'-separated, each as "key,assembly[,suffix[,loginex]]". Entries with
 			// fewer than two fields, an empty assembly, a duplicate key or a key with invalid
 			// filename characters are skipped, and the first duplicate wins.
-			string[] pathmaping = pathconfig.Split('|');
-			for (int i = 0; i < pathmaping.Length; i++)
+			string[] entries = pathconfig.Split('|');
+			for (int i = 0; i < entries.Length; i++)
 			{
-				string[] paths = pathmaping[i].Split(',');
-				if (paths.Length < 2) continue;
-				string key = paths[0].Trim().ToLower();
-				string assemblyname = paths[1].Trim();
+				string[] fields = entries[i].Split(',');
+				if (fields.Length < 2) continue;
+				string key = fields[0].Trim().ToLower();
+				string assemblyname = fields[1].Trim();
 				string suffix = Properties.Resources.DefaultTypeSuffix;
-				string logex = "1";
-				if (paths.Length > 2)
+				string loginex = "1";
+				if (fields.Length > 2)
 				{
-					suffix = paths[2].Trim();
+					suffix = fields[2].Trim();
 				}
-				if (paths.Length > 3)
+				if (fields.Length > 3)
 				{
-					logex = paths[3].Trim();
+					loginex = fields[3].Trim();
 				}
 				if (assemblyname == "" || pathmapping.ContainsKey(key)
 					|| key.IndexOfAny(Path.GetInvalidFileNameChars()) > -1)
@@ -68,7 +68,7 @@ namespace PELLAFEN.XHandler.Core
 				}
 				// A fourth field of "0" marks the node as login-excluded; any other value, or
 				// none, leaves login required.
-				MappingNode mapitem = new MappingNode(key, assemblyname, suffix, logex.Equals("0"));
+				MappingNode mapitem = new MappingNode(key, assemblyname, suffix, loginex.Equals("0"));
 				pathmapping.Add(key, mapitem);
 			}
 		}
@@ -78,8 +78,7 @@ namespace PELLAFEN.XHandler.Core
 			get
 			{
 				string path = HttpContext.Current.Request.Path;
-				string rootname = HttpContext.Current.Request.ApplicationPath;
-				if (rootname == "/") rootname = "";
+				string rootname = AppUtility.AppPath;
 				// Strips the app root and its slash: with app "/app" and path "/app/sys/a/b.aspx",
 				// this leaves "sys/a/b.aspx".
 				path = path.Substring(rootname.Length + 1);
@@ -115,7 +114,7 @@ namespace PELLAFEN.XHandler.Core
 			}
 		}
 
-		private object[] CurrentMappedType(bool isroot, string rootpath, string path, MappingNode node)
+		private object[] CurrentMappedType(bool isroot, string apppath, string path, MappingNode node)
 		{
 			int pathsuffixindex = path.LastIndexOf(AppUtility.GetConfValue(Properties.Resources.ConfSectionName, Properties.Resources.ConfKey_PathSuffix), StringComparison.OrdinalIgnoreCase);
 			// "a/b.aspx" with suffix ".aspx" becomes "a.b", and with assembly X and handler suffix
@@ -141,10 +140,10 @@ namespace PELLAFEN.XHandler.Core
 			// path.
 			if (t == null && !isroot)
 			{
-				var node2 = this[""];
-				if (node2 != null)
+				var rootnode = this[""];
+				if (rootnode != null)
 				{
-					return CurrentMappedType(true, rootpath, rootpath, node2);
+					return CurrentMappedType(true, apppath, apppath, rootnode);
 				}
 			}
 			return new object[] { node, t };
@@ -153,7 +152,7 @@ namespace PELLAFEN.XHandler.Core
 		/// <summary>
 		/// Created eagerly when the type is first used; the singleton is shared by all requests.
 		/// </summary>
-		static Mapping pm = new Mapping();
+		static Mapping current = new Mapping();
 	}
 
 	internal sealed class MappingNode
@@ -186,12 +185,12 @@ namespace PELLAFEN.XHandler.Core
 			}
 		}
 
-		Assembly ass = null;
+		Assembly assembly = null;
 		public Assembly Assembly
 		{
 			get
 			{
-				return ass;
+				return assembly;
 			}
 		}
 
@@ -214,7 +213,7 @@ namespace PELLAFEN.XHandler.Core
 			this.loginExclude = loginExclude;
 			try
 			{
-				ass = Assembly.Load(assemblyName);
+				assembly = Assembly.Load(assemblyName);
 			}
 			catch
 			{
