@@ -44,7 +44,7 @@ namespace PELLAFEN.XHandler.Core
 		{
 			// Reads the log-exclude list on every call; it is a '|'-separated set of substrings,
 			// and empty items are skipped so "a||b" cannot match every URL.
-			var lglist = AppUtility.GetConfValue(Properties.Resources.ConfSectionName, Properties.Resources.ConfKey_LogExclude);
+			var lglist = GetConfValue(Properties.Resources.ConfSectionName, Properties.Resources.ConfKey_LogExclude);
 			if (string.IsNullOrEmpty(lglist)) return false;
 			string[] logexcludes = lglist.Split('|');
 			foreach (var item in logexcludes)
@@ -85,7 +85,7 @@ namespace PELLAFEN.XHandler.Core
 			// matched to this log entry.
 			int errorcode = random.Next(99999);
 			le.Title = string.Format("Exception [{0}]", errorcode);
-			le.Message = string.Format("{0}", ex);
+			le.Message = ex.ToString();
 			le.Severity = TraceEventType.Error;
 			Logger.Write(le);
 			return errorcode;
@@ -111,8 +111,8 @@ namespace PELLAFEN.XHandler.Core
 			{
 				// Any failure to load or build the validator falls through to the "no validator"
 				// message below.
-				var t_v = Type.GetType(validatorname, false);
-				validator = (IContextValidator)t_v.GetConstructor(Type.EmptyTypes).Invoke(null);
+				var validatortype = Type.GetType(validatorname, false);
+				validator = (IContextValidator)validatortype.GetConstructor(Type.EmptyTypes).Invoke(null);
 			}
 			catch
 			{
@@ -138,9 +138,9 @@ namespace PELLAFEN.XHandler.Core
 				{
 					var handlerlist = Properties.Resources.LoginExcludeHandlers + ","
 						+ GetConfValue(Properties.Resources.ConfSectionName, Properties.Resources.ConfKey_ValidExcludes);
-					var lglist = handlerlist.Split(',');
+					var typenames = handlerlist.Split(',');
 					validexcludetypes = new List<string>();
-					foreach (var item in lglist)
+					foreach (var item in typenames)
 					{
 						var conft = item.Trim();
 						if (conft == "" || validexcludetypes.Contains(conft)) continue;
@@ -169,9 +169,9 @@ namespace PELLAFEN.XHandler.Core
 				{
 					var handlerlist = Properties.Resources.LoginExcludeHandlers + ","
 						+ GetConfValue(Properties.Resources.ConfSectionName, Properties.Resources.ConfKey_Excludes);
-					var lglist = handlerlist.Split(',');
+					var typenames = handlerlist.Split(',');
 					excludetypes = new List<string>();
-					foreach (var item in lglist)
+					foreach (var item in typenames)
 					{
 						var conft = item.Trim();
 						if (conft == "" || excludetypes.Contains(conft)) continue;
@@ -267,16 +267,14 @@ namespace PELLAFEN.XHandler.Core
 		static void NotifyResponse(HandlerErrorType errorType, string defaultMsg, string msgConfKey, string redirectUrlConfKey)
 		{
 			var json = new JsonSerializer();
-			var sb = new StringBuilder();
 			string errorMsg = GetConfValue(Properties.Resources.ConfSectionName, msgConfKey);
 			if (string.IsNullOrEmpty(errorMsg))
 			{
 				errorMsg = defaultMsg;
 			}
-			sb.AppendFormat(Properties.Resources.JsLoginNotify,
+			string script = string.Format(Properties.Resources.JsLoginNotify,
 				json.Serialize(errorMsg),
 				json.Serialize(LoginPage));
-			string outres = sb.ToString();
 			// Any X-Requested-With header counts as an ajax call, which gets a JSON header instead
 			// of a redirect or script.
 			bool isajax = !string.IsNullOrEmpty(HttpContext.Current.Request.Params["HTTP_X_REQUESTED_WITH"]);
@@ -285,7 +283,6 @@ namespace PELLAFEN.XHandler.Core
 				HttpContext.Current.Response.AppendHeader(
                     Properties.Resources.Json_HeaderName, 
                     json.Serialize(new JsonObject().Add("error", new JsonObject().Add("loginPage", LoginPage).Add("errorType", errorType).Add("message", errorMsg))));
-				return;
 			}
 			else
 			{
@@ -302,14 +299,13 @@ namespace PELLAFEN.XHandler.Core
 					if (HttpContext.Current.Request.AcceptTypes.Contains("text/javascript")
 					|| HttpContext.Current.Request.AcceptTypes.Contains("application/javascript"))
 					{
-						HttpContext.Current.Response.Write(outres);
+						HttpContext.Current.Response.Write(script);
 					}
 					else
 					{
-						HttpContext.Current.Response.Write(string.Format("<script>{0}</script>", outres));
+						HttpContext.Current.Response.Write(string.Format("<script>{0}</script>", script));
 					}
 				}
-				return;
 			}
 		}
 
@@ -317,7 +313,7 @@ namespace PELLAFEN.XHandler.Core
 		{
 			get
 			{
-				return (HttpContext.Current.Request.ApplicationPath == "/" ? "" : HttpContext.Current.Request.ApplicationPath)
+				return AppPath
 					+ GetConfValue(Properties.Resources.ConfSectionName, Properties.Resources.ConfKey_PageLogin);
 			}
 		}
@@ -330,14 +326,14 @@ namespace PELLAFEN.XHandler.Core
 			{
 				// Reads the whole body one byte at a time, then decodes it with the system default
 				// encoding.
-				int buffer = stream.ReadByte();
-				if (buffer == -1)
+				int value = stream.ReadByte();
+				if (value == -1)
 				{
 					break;
 				}
-				bytes.Add((byte)buffer);
+				bytes.Add((byte)value);
 			}
-			HttpContext.Current.Response.Write(System.Text.Encoding.Default.GetString(bytes.ToArray()));
+			HttpContext.Current.Response.Write(Encoding.Default.GetString(bytes.ToArray()));
 		}
 
 		internal static string HtmlEncode(string s)
