@@ -11,8 +11,8 @@ namespace PELLAFEN.XHandler.Core
 	{
 		private string getActionName = null;
 		private string postActionName = null;
-		private string actionname = null;
-		private JsonSerializer json = new JsonSerializer();
+		private string actionFieldName = null;
+		private JsonSerializer serializer = new JsonSerializer();
 
 		protected bool IsLogined
 		{
@@ -75,7 +75,7 @@ namespace PELLAFEN.XHandler.Core
 				{
 					// The action name is read once per page and lowercased, so comparisons ignore
 					// case.
-					postActionName = (Context.Request.Form[actionName] ?? "").ToLower();
+					postActionName = (Context.Request.Form[ActionFieldName] ?? "").ToLower();
 				}
 				return postActionName;
 			}
@@ -86,7 +86,7 @@ namespace PELLAFEN.XHandler.Core
 			{
 				if (getActionName == null)
 				{
-					getActionName = (Context.Request.QueryString[actionName] ?? "").ToLower();
+					getActionName = (Context.Request.QueryString[ActionFieldName] ?? "").ToLower();
 				}
 				return getActionName;
 			}
@@ -103,17 +103,17 @@ namespace PELLAFEN.XHandler.Core
 				|| PostActionName == actionName.ToLower();
 		}
 
-		string actionName
+		string ActionFieldName
 		{
 			get
 			{
-				if (actionname == null)
+				if (actionFieldName == null)
 				{
-					actionname = AppUtility.GetConfValue(Properties.Resources.ConfSectionName,
+					actionFieldName = AppUtility.GetConfValue(Properties.Resources.ConfSectionName,
 						Properties.Resources.ConfKey_ActionName)
 						?? Properties.Resources.ActionName;
 				}
-				return actionname;
+				return actionFieldName;
 			}
 		}
 
@@ -136,7 +136,7 @@ namespace PELLAFEN.XHandler.Core
 		{
 			get
 			{
-				return json;
+				return serializer;
 			}
 		}
 
@@ -169,10 +169,9 @@ namespace PELLAFEN.XHandler.Core
 
 		protected string JsString(string str)
 		{
-			char[] cs = { '"' };
 			// Strips the JSON quotes so the escaped text can be placed inside an existing JS
 			// string.
-			return ToJSON(str).Trim(cs);
+			return ToJSON(str).Trim('"');
 		}
 		protected string HtmlEncode(string txt)
 		{
@@ -232,7 +231,7 @@ namespace PELLAFEN.XHandler.Core
 				{
 					// A request that passed the checks is logged with its current status code.
 					AppUtility.Log(context.Response.StatusCode.ToString());
-					var error = new JsonObject();
+					var xjson = new JsonObject();
 					try
 					{
 						// Output is never cached, since it depends on session state.
@@ -245,38 +244,38 @@ namespace PELLAFEN.XHandler.Core
 					{
 						var exc = string.Format(Properties.Resources.UnHandledException,
 										AppUtility.Log(ex));
-						error.Add("error", new JsonObject()
+						xjson.Add("error", new JsonObject()
 										.Add("errorType", HandlerErrorType.Exception)
 										.Add("message", exc));
 					}
 					// A caught exception takes priority; the page-set XError values are used only
 					// when nothing was thrown.
-					if (error.Count < 1 && (!string.IsNullOrEmpty(XErrorScript) || !string.IsNullOrEmpty(XErrorMessage)))
+					if (xjson.Count < 1 && (!string.IsNullOrEmpty(XErrorScript) || !string.IsNullOrEmpty(XErrorMessage)))
 					{
-						error.Add("error", new JsonObject()
+						xjson.Add("error", new JsonObject()
 							.Add("script", XErrorScript)
 							.Add("errorType", HandlerErrorType.Other)
 							.Add("message", XErrorMessage));
 					}
 					// Data and script are sent only when there is no error.
-					if (error.Count < 1)
+					if (xjson.Count < 1)
 					{
 						if (XJsonObject != null)
 						{
-							error.Add("data", XJsonObject);
+							xjson.Add("data", XJsonObject);
 						}
 						if (!string.IsNullOrEmpty(XScript))
 						{
-							error.Add("script", XScript);
+							xjson.Add("script", XScript);
 						}
 					}
 
-					if (error.Count > 0)
+					if (xjson.Count > 0)
 					{
 						// The result goes in a response header, which leaves the body free for the
 						// page output or ResponseJsonObject.
 						context.Response.AppendHeader(Properties.Resources.Json_HeaderName,
-							JsonSerializer.Serialize(error));
+							JsonSerializer.Serialize(xjson));
 					}
 					if (ResponseJsonObject != null)
 					{
