@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 using System.IO;
 
@@ -25,8 +24,7 @@ namespace PELLAFEN.XJSON.Core
 
       int code;
       char c;
-      JsonContainer n = new JsonContainer() { State = ParseStates.InArray, Parent = null };
-      JsonContainer cur = n;
+      JsonContainer cur = new JsonContainer() { State = ParseStates.InArray, Parent = null };
       StringBuilder builder = new StringBuilder();
       while (true)
       {
@@ -45,9 +43,9 @@ namespace PELLAFEN.XJSON.Core
           {
             // The escape frame covers only the next character. Whatever that character is, it pops
             // back to the string, so an escaped quote or bracket never closes anything.
-            cur = new JsonContainer() { State = ParseStates.InStringTranser, Parent = cur };
+            cur = new JsonContainer() { State = ParseStates.InStringEscape, Parent = cur };
           }
-          else if (cur.State == ParseStates.InStringTranser)
+          else if (cur.State == ParseStates.InStringEscape)
           {
             cur = cur.Parent;
           }
@@ -62,7 +60,7 @@ namespace PELLAFEN.XJSON.Core
           if (cur.State == ParseStates.InString)
           {
           }
-          else if (cur.State == ParseStates.InStringTranser)
+          else if (cur.State == ParseStates.InStringEscape)
           {
             cur = cur.Parent;
           }
@@ -85,7 +83,7 @@ namespace PELLAFEN.XJSON.Core
         {
           // A quote seen in the escape frame only pops back to the string, while a plain quote
           // closes the string.
-          if (cur.State == ParseStates.InString || cur.State == ParseStates.InStringTranser)
+          if (cur.State == ParseStates.InString || cur.State == ParseStates.InStringEscape)
           {
             cur = cur.Parent;
           }
@@ -100,7 +98,7 @@ namespace PELLAFEN.XJSON.Core
           if (cur.State == ParseStates.InString)
           {
           }
-          else if (cur.State == ParseStates.InStringTranser)
+          else if (cur.State == ParseStates.InStringEscape)
           {
             cur = cur.Parent;
           }
@@ -115,7 +113,7 @@ namespace PELLAFEN.XJSON.Core
           if (cur.State == ParseStates.InString)
           {
           }
-          else if (cur.State == ParseStates.InStringTranser)
+          else if (cur.State == ParseStates.InStringEscape)
           {
             cur = cur.Parent;
           }
@@ -130,7 +128,7 @@ namespace PELLAFEN.XJSON.Core
           if (cur.State == ParseStates.InString)
           {
           }
-          else if (cur.State == ParseStates.InStringTranser)
+          else if (cur.State == ParseStates.InStringEscape)
           {
             cur = cur.Parent;
           }
@@ -143,7 +141,7 @@ namespace PELLAFEN.XJSON.Core
 
 
         // Any other character right after a backslash ends the escape.
-        if (cur.State == ParseStates.InStringTranser)
+        if (cur.State == ParseStates.InStringEscape)
         {
           cur = cur.Parent;
         }
@@ -182,8 +180,7 @@ namespace PELLAFEN.XJSON.Core
 
       int code;
       char c;
-      JsonContainer n = new JsonContainer() { State = ParseStates.InObject, Parent = null };
-      JsonContainer cur = n;
+      JsonContainer cur = new JsonContainer() { State = ParseStates.InObject, Parent = null };
       StringBuilder builder = new StringBuilder();
       bool hasName = false;
       while (true)
@@ -202,9 +199,9 @@ namespace PELLAFEN.XJSON.Core
         {
           if (cur.State == ParseStates.InString)
           {
-            cur = new JsonContainer() { State = ParseStates.InStringTranser, Parent = cur };
+            cur = new JsonContainer() { State = ParseStates.InStringEscape, Parent = cur };
           }
-          else if (cur.State == ParseStates.InStringTranser)
+          else if (cur.State == ParseStates.InStringEscape)
           {
             cur = cur.Parent;
           }
@@ -221,7 +218,7 @@ namespace PELLAFEN.XJSON.Core
             cur = cur.Parent;
             hasName = true;
           }
-          else if (cur.State == ParseStates.InStringTranser)
+          else if (cur.State == ParseStates.InStringEscape)
           {
             cur = cur.Parent;
           }
@@ -236,7 +233,7 @@ namespace PELLAFEN.XJSON.Core
           if (cur.State == ParseStates.InString)
           {
           }
-          else if (cur.State == ParseStates.InStringTranser)
+          else if (cur.State == ParseStates.InStringEscape)
           {
             cur = cur.Parent;
           }
@@ -260,7 +257,7 @@ namespace PELLAFEN.XJSON.Core
           continue;
         }
 
-        if (cur.State == ParseStates.InStringTranser)
+        if (cur.State == ParseStates.InStringEscape)
         {
           cur = cur.Parent;
         }
@@ -271,7 +268,7 @@ namespace PELLAFEN.XJSON.Core
 
     private enum ParseStates
     {
-      None, InString, InStringTranser, InArray, InObject
+      None, InString, InStringEscape, InArray, InObject
     }
 
     private class JsonContainer
