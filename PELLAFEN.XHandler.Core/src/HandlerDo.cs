@@ -17,7 +17,8 @@ namespace PELLAFEN.XHandler.Core
         {
             get
             {
-                return true;
+                // Not reusable: Process keeps the request's context in an instance field.
+                return false;
             }
         }
         /// <summary>
