@@ -42,7 +42,8 @@ public class PageTests
 	[Fact]
 	public void MarkupPageUsesTheHelpersWithoutLogin()
 	{
-		Assert.Equal("<p>a&nbsp;&amp;&nbsp;&#39;b&#39;&quot;</p>", new Client().Send("/Default.aspx?action=sHoW&text=a%20%26%20'b'%22").Trim());
+		Assert.Equal("<p>a&nbsp;&amp;&nbsp;&#39;b&#39;&quot;</p>\n<script>var text = \"a & 'b'\\\"\";</script>",
+			new Client().Send("/Default.aspx?action=sHoW&text=a%20%26%20'b'%22").Trim());
 	}
 
 	[Fact]
@@ -60,6 +61,6 @@ public class PageTests
 	public void WritesTheContentOfAUrlOnTheSite()
 	{
 		var client = Client.LoggedIn("");
-		Assert.Equal("<p>hi</p>", client.Send("/admin/Fetch.do?path=" + Uri.EscapeDataString("Default.aspx?action=show&text=hi")).Trim());
+		Assert.Equal("<p>hi</p>\n<script>var text = \"hi\";</script>", client.Send("/admin/Fetch.do?path=" + Uri.EscapeDataString("Default.aspx?action=show&text=hi")).Trim());
 	}
 }

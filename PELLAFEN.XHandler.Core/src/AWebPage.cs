@@ -169,9 +169,10 @@ namespace PELLAFEN.XHandler.Core
 
 		protected string JsString(string str)
 		{
-			// Strips the JSON quotes so the escaped text can be placed inside an existing JS
-			// string.
-			return ToJSON(str).Trim('"');
+			// Strips only the two enclosing JSON quotes, so the escaped text can be placed inside an
+			// existing JS string; null stays "null".
+			string json = ToJSON(str);
+			return str == null ? json : json.Substring(1, json.Length - 2);
 		}
 		protected string HtmlEncode(string txt)
 		{
