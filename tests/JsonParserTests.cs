@@ -12,6 +12,7 @@ public class JsonParserTests
 		var members = parser.ParseObject("\"a\":1, \"b\":[1,2]");
 		Assert.Equal("1", members["a"]);
 		Assert.Equal("[1,2]", members["b"]);
+		Assert.Equal("2", parser.ParseObject("\"a\\\"b\\\\\":2")["a\\\"b\\\\"]);
 		var ex = Assert.Throws<ArgumentException>(() => parser.ParseArray("[1,\"open"));
 		Assert.False(string.IsNullOrEmpty(ex.Message));
 		Assert.Throws<ArgumentException>(() => parser.ParseObject("1"));

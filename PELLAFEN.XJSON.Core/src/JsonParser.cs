@@ -119,6 +119,8 @@ namespace PELLAFEN.XJSON.Core
           }
           else
           {
+            // A closing bracket with no open container is malformed.
+            if (cur.Parent == null) throw new ArgumentException(Properties.Resources.JsonException, "json");
             cur = cur.Parent;
           }
           continue;
@@ -193,8 +195,8 @@ namespace PELLAFEN.XJSON.Core
         }
         c = (char)code;
         // The state is tested before the quote handling, so the opening quote is not captured but
-        // the closing quote is.
-        if (cur.State == ParseStates.InString) builder.Append(c);
+        // the closing quote is; an escaped character is captured with its backslash.
+        if (cur.State == ParseStates.InString || cur.State == ParseStates.InStringEscape) builder.Append(c);
         if (c == '\\')
         {
           if (cur.State == ParseStates.InString)
