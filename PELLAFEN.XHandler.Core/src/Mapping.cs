@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Reflection;
 using System.Web;
 using System.IO;
@@ -18,7 +19,7 @@ namespace PELLAFEN.XHandler.Core
 		}
 
 		Dictionary<string, MappingNode> pathmapping = null;
-		Dictionary<string, Type> typemapping = new Dictionary<string, Type>();
+		ConcurrentDictionary<string, Type> typemapping = new ConcurrentDictionary<string, Type>();
 		private Mapping() { }
 
 		public MappingNode this[string path]
@@ -39,7 +40,8 @@ namespace PELLAFEN.XHandler.Core
 
 		void ParseMapping()
 		{
-			pathmapping = new Dictionary<string, MappingNode>();
+			// The map is filled before it is published, so other requests never see it half built.
+			var map = new Dictionary<string, MappingNode>();
 			string pathconfig = AppUtility.GetConfValue(Properties.Resources.ConfSectionName, Properties.Resources.ConfKey_PathMapping);
 			// Entries are '|'-separated, each as "key,assembly[,suffix[,loginex]]". Entries with
 			// fewer than two fields, an empty assembly, a duplicate key or a key with invalid
@@ -61,7 +63,7 @@ namespace PELLAFEN.XHandler.Core
 				{
 					loginex = fields[3].Trim();
 				}
-				if (assemblyname == "" || pathmapping.ContainsKey(key)
+				if (assemblyname == "" || map.ContainsKey(key)
 					|| key.IndexOfAny(Path.GetInvalidFileNameChars()) > -1)
 				{
 					continue;
@@ -69,8 +71,9 @@ namespace PELLAFEN.XHandler.Core
 				// A fourth field of "0" marks the node as login-excluded; any other value, or
 				// none, leaves login required.
 				MappingNode mapitem = new MappingNode(key, assemblyname, suffix, loginex.Equals("0"));
-				pathmapping.Add(key, mapitem);
+				map.Add(key, mapitem);
 			}
+			pathmapping = map;
 		}
 
 		internal object[] CurrentMapping
