@@ -83,7 +83,9 @@ namespace PELLAFEN.XHandler.Core
 			var le = new LogEntry();
 			// The code is random in 0..99998 and not unique; it only lets a user-facing message be
 			// matched to this log entry.
-			int errorcode = random.Next(99999);
+			int errorcode;
+			// Random is not thread-safe, and requests log at the same time.
+			lock (random) errorcode = random.Next(99999);
 			le.Title = string.Format("Exception [{0}]", errorcode);
 			le.Message = ex.ToString();
 			le.Severity = TraceEventType.Error;
@@ -139,13 +141,15 @@ namespace PELLAFEN.XHandler.Core
 					var handlerlist = Properties.Resources.LoginExcludeHandlers + ","
 						+ GetConfValue(Properties.Resources.ConfSectionName, Properties.Resources.ConfKey_ValidExcludes);
 					var typenames = handlerlist.Split(',');
-					validexcludetypes = new List<string>();
+					var list = new List<string>();
 					foreach (var item in typenames)
 					{
 						var conft = item.Trim();
-						if (conft == "" || validexcludetypes.Contains(conft)) continue;
-						validexcludetypes.Add(conft);
+						if (conft == "" || list.Contains(conft)) continue;
+						list.Add(conft);
 					}
+					// Published only once filled, so a concurrent request never reads a partial list.
+					validexcludetypes = list;
 				}
 				// Matched by full type name, case-sensitive.
 				return validexcludetypes.Contains(typename);
@@ -170,13 +174,15 @@ namespace PELLAFEN.XHandler.Core
 					var handlerlist = Properties.Resources.LoginExcludeHandlers + ","
 						+ GetConfValue(Properties.Resources.ConfSectionName, Properties.Resources.ConfKey_Excludes);
 					var typenames = handlerlist.Split(',');
-					excludetypes = new List<string>();
+					var list = new List<string>();
 					foreach (var item in typenames)
 					{
 						var conft = item.Trim();
-						if (conft == "" || excludetypes.Contains(conft)) continue;
-						excludetypes.Add(conft);
+						if (conft == "" || list.Contains(conft)) continue;
+						list.Add(conft);
 					}
+					// Published only once filled, so a concurrent request never reads a partial list.
+					excludetypes = list;
 				}
 				return excludetypes.Contains(typename);
 			}
@@ -296,8 +302,9 @@ namespace PELLAFEN.XHandler.Core
 				{
 					// Script requests get bare JavaScript; everything else gets it wrapped in a
 					// script tag.
-					if (HttpContext.Current.Request.AcceptTypes.Contains("text/javascript")
-					|| HttpContext.Current.Request.AcceptTypes.Contains("application/javascript"))
+					var accepttypes = HttpContext.Current.Request.AcceptTypes ?? new string[0];
+					if (accepttypes.Contains("text/javascript")
+					|| accepttypes.Contains("application/javascript"))
 					{
 						HttpContext.Current.Response.Write(script);
 					}
@@ -320,18 +327,21 @@ namespace PELLAFEN.XHandler.Core
 
 		public static void WriteUrlContent(string url)
 		{
-			Stream stream = new WebClient().OpenRead(url);
 			List<byte> bytes = new List<byte>();
-			while (true)
+			using (var client = new WebClient())
+			using (Stream stream = client.OpenRead(url))
 			{
-				// Reads the whole body one byte at a time, then decodes it with the system default
-				// encoding.
-				int value = stream.ReadByte();
-				if (value == -1)
+				while (true)
 				{
-					break;
+					// Reads the whole body one byte at a time, then decodes it with the system default
+					// encoding.
+					int value = stream.ReadByte();
+					if (value == -1)
+					{
+						break;
+					}
+					bytes.Add((byte)value);
 				}
-				bytes.Add((byte)value);
 			}
 			HttpContext.Current.Response.Write(Encoding.Default.GetString(bytes.ToArray()));
 		}
